@@ -1,0 +1,155 @@
+using System;
+
+using AddinImpl.UI;
+using AddinImpl.Utils;
+using Properties = DVBLink_for_Outlook.Properties;
+
+namespace AddinImpl
+{
+    /// <summary>
+    /// Writes each message to the log file when one is set, mirrors it on the tray icon, and for
+    /// errors may show a message box.
+    /// </summary>
+    public static class Logger
+    {
+        static TrayIconAnimate ourTrayIcon;
+        public static string ourLogFile
+        {
+            get
+            {
+                return Properties.Settings.Default.LogFile;
+            }
+        }
+        public static bool ourShowError
+        {
+            get
+            {
+                return Properties.Settings.Default.ShowMessageBox;
+            }
+        }
+
+        public static void AllocTrayIcon(System.Windows.Forms.ContextMenu menu)
+        {
+            if (ourTrayIcon == null)
+            {
+                ourTrayIcon = new TrayIconAnimate(false);
+                ourTrayIcon.BalloonTipTitle = "DVBLink for Outlook";
+                ourTrayIcon.ContextMenu = menu;
+            }
+        }
+
+        public static void AddProcessingSrc(Guid obj)
+        {
+            if (ourTrayIcon != null)
+            {
+                // The tray icon itself is the lock object, so these calls from other threads are
+                // serialized with FreeTrayIcon. Log does not take this lock.
+                lock (ourTrayIcon)
+                {
+                    ourTrayIcon.AddProcessingSrc(obj);
+                }
+            }
+        }
+
+        public static void RemoveProcessingSrc(Guid obj)
+        {
+           if (ourTrayIcon != null)
+            {
+                lock (ourTrayIcon)
+                {
+                    ourTrayIcon.RemoveProcessingSrc(obj);
+                }
+            }
+        }
+        public static void FreeTrayIcon()
+        {
+            if (ourTrayIcon != null)
+            {
+                lock (ourTrayIcon)
+                {
+                    ourTrayIcon.Visible = false;
+                    ourTrayIcon.Dispose();
+                    ourTrayIcon = null;
+                }
+            }
+        }
+        public static void LogError(string errortext)
+        {
+            Log(errortext, LogMessageType.Error);
+        }
+        public static void Log(Exception e, string extra="")
+        {
+            if (e.InnerException != null)
+            {
+                // Only one level of inner exception is included.
+                Log(e.Message + "(" + e.InnerException.Message + ")[" + e.Source + "]" + extra + "-Trace:" + e.StackTrace, LogMessageType.Error);
+                return;
+            }
+            Log(e.Message + "[" + e.Source + "]" + extra + "-Trace:" + e.StackTrace, LogMessageType.Error);
+        }
+
+        public static void LogInfo(string msg, bool forceBallonTip = false)
+        {
+            Log(msg, LogMessageType.Info, forceBallonTip);
+        }
+
+        public static void Log(string message, LogMessageType logType, bool forceBalloonTip=false)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(ourLogFile))
+                {
+                    System.IO.File.AppendAllText(ourLogFile, System.DateTime.Now.ToShortDateString() + " " + System.DateTime.Now.ToLongTimeString() + ": [" + logType.ToString() + "] " + message + Environment.NewLine);
+                }
+
+                if (ourTrayIcon != null)
+                {
+                    ourTrayIcon.Text = message;
+                    // Casts LogMessageType to ToolTipIcon with an offset of one, so the enum order
+                    // must stay aligned with ToolTipIcon.
+                    ourTrayIcon.BalloonTipIcon = (System.Windows.Forms.ToolTipIcon)(logType + 1);
+
+                    ourTrayIcon.Text = message;
+                    ourTrayIcon.BalloonTipText = message;
+
+                    // The first message only shows the icon. Once it is visible, errors show a
+                    // balloon for 10 s.
+                    if (!ourTrayIcon.Visible)
+                    {
+                        ourTrayIcon.Visible = true;
+                    }
+                    else
+                    {
+                        if (logType == LogMessageType.Error)
+                        {
+                            ourTrayIcon.ShowBalloonTip(10*1000);
+                        }
+                    }
+                    // A forced or configured balloon is shown for 2 s and can replace the error
+                    // balloon.
+                    if (forceBalloonTip || TrayIconAnimate.ShowBalloon)
+                    {
+                        ourTrayIcon.ShowBalloonTip(2*1000);
+                    }
+                }
+
+                if (ourShowError && logType == LogMessageType.Error)
+                {
+                    AddInMessageBox.ShowError(message);
+                }
+            }
+            catch (Exception e)
+            {
+                // When writing fails, the log file setting is cleared and saved, so later messages
+                // skip the file and do not raise this same error again.
+                string errormsg = string.IsNullOrEmpty(ourLogFile) ? "Error during log processing:" + e.Message : "Can't write to log file:" + ourLogFile+ " Error:"+e.Message;
+                if (!string.IsNullOrEmpty(ourLogFile))
+                {
+                    Properties.Settings.Default.LogFile = "";
+                    Properties.Settings.Default.Save();
+                }
+                AddInMessageBox.ShowError(errormsg);
+            }
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace AddinImpl.Utils
+{
+    public class Iso639_1
+    {
+    }
+
+    public static class SysHelpers
+    {
+        // http://msdn.microsoft.com/en-us/library/ms533052.aspx
+        // http://en.wikipedia.org/wiki/ISO_3166-1_alpha-2
+
+        public static List<RegionInfo> GetCountriesByIso3166()
+        {
+            // Several cultures share a region, so regions are kept once by name and sorted by
+            // English name.
+            List<RegionInfo> result = new List<RegionInfo>();
+
+            foreach (CultureInfo org in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
+            {
+                RegionInfo country = new RegionInfo(org.LCID);
+                if (result.Where(p => p.Name == country.Name).Count() == 0)
+                {
+                    result.Add(country);
+                }
+            }
+            return result.OrderBy(p => p.EnglishName).ToList();
+        }
+
+        // http://msdn.microsoft.com/en-us/library/ms533052.aspx
+        // http://en.wikipedia.org/wiki/List_of_ISO_639-1_codes
+        public static List<CultureInfo> GetLanguageByIso6391()
+        {
+            List<CultureInfo> result = new List<CultureInfo>();
+
+            foreach (CultureInfo org in CultureInfo.GetCultures(CultureTypes.NeutralCultures))
+            {
+                result.Add(org);
+            }
+            return result.OrderBy(p => p.EnglishName).ToList();
+        }
+
+    }
+}
