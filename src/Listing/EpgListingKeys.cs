@@ -229,7 +229,7 @@ namespace AddinImpl.Listing
             if (!string.IsNullOrEmpty(org)) return org + sep + add;
             return add;
         }
-        public bool CanRecordSeries(ScheduleSetting curSetting)
+        public bool CanRecordSeries(ScheduleSetting curSetting = null)
         {
             DateTime utcNow = DateTime.UtcNow;
             foreach (EpgListingKey key in this)

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Office.Interop.Outlook;
 using AddinImpl.Utils;
-using AddinImpl.Controllers;
 using DVBLink_for_Outlook;
 using DVBLink_for_Outlook.Properties;
 using AddinImpl.Processor;

@@ -6,7 +6,7 @@ using Microsoft.Office.Core;
 using AddinImpl.XMLDef;
 using stdole;
 using AddinImpl;
-using MelroRia_for_Outlook;
+using DVBLink_for_Outlook;
 
 namespace AddinImpl.MAPI
 {

@@ -1,10 +1,6 @@
 using System.IO;
 using DVBLink.Mobile;
 using Microsoft.Office.Interop.Outlook;
-using Microsoft.Office.Tools.Outlook;
-using AddinImpl.Form;
-using AddinImpl.Form.Controls;
-using AddinImpl.Config;
 using AddinImpl.Provider;
 using AddinImpl.Listing;
 

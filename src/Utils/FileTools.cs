@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DVBLink;
-using DVBLink.EPG;
 using DVBLink.Mobile;
 using DVBLink_for_Outlook;
 using Microsoft.Office.Core;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
-using Microsoft.Office.Tools;
 using stdole;
 using DVBLink_for_Outlook.Properties;
 

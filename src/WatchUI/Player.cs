@@ -6,7 +6,6 @@ using System.Threading;
 using System.IO;
 using System.Diagnostics;
 
-using AddinImpl.Form.Controls;
 
 namespace AddinImpl.WatchUI
 {

@@ -1,6 +1,6 @@
 using AddinImpl;
 using AddinImpl.MAPI;
-using MelroRia_for_Outlook;
+using DVBLink_for_Outlook;
 using Microsoft.Office.Core;
 using System;
 using System.Runtime.InteropServices;

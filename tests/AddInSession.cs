@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using DVBLinkServer;
+using OutlookStandIn;
+using Xunit;
+using Outlook = Microsoft.Office.Interop.Outlook;
+using Settings = DVBLink_for_Outlook.Properties.Settings;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DVBLink_for_Outlook.Tests
+{
+    /// <summary>
+    /// The server stand-in on a free loopback port and the Outlook stand-in program with the add-in
+    /// started as Outlook starts it, its settings pointed at that server as a user sets them.
+    /// </summary>
+    public sealed class AddInSession : IDisposable
+    {
+        public const string CalendarPath = "Personal Folders/Calendar";
+        public int Port { get; private set; }
+        public DvbLinkServer Server { get; private set; }
+        public OutlookHost.Host Host { get; private set; }
+
+        public AddInSession(string outlookVersion = "16.0", bool withServer = true, Action<Settings> configure = null)
+        {
+            Port = FreePort();
+            if (withServer)
+            {
+                Server = new DvbLinkServer(Port, "guide.xml");
+                Server.Start();
+            }
+            Host = new OutlookHost.Host(outlookVersion);
+            Host.Start();
+            Invoke(() =>
+            {
+                Settings s = Settings.Default;
+                s.Reset();
+                s.DVBLinkServer = "127.0.0.1";
+                s.StreamingPort = (ushort)Port;
+                s.LogFile = "";
+                s.ShowBalloon = false;
+                configure?.Invoke(s);
+                s.Save();
+            });
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Runs a typed command as a user does and returns its answer.</summary>
+        public string Run(string command)
+        {
+            return Host.Execute(command);
+        }
+
+        public void Invoke(Action action)
+        {
+            Host.Invoke(() => { action(); return 0; });
+        }
+
+        public T Invoke<T>(Func<T> func)
+        {
+            return Host.Invoke(func);
+        }
+
+        public StandInFolder Folder(string path)
+        {
+            return Invoke(() => ((StandInNameSpace)Host.Application.Session).FindFolder(path));
+        }
+
+        /// <summary>Waits (the loops running) until the condition, read on the UI thread, holds.</summary>
+        public void WaitUntil(Func<bool> condition, string what, int seconds = 60)
+        {
+            DateTime limit = DateTime.Now.AddSeconds(seconds);
+            while (!Invoke(condition))
+            {
+                Assert.True(DateTime.Now < limit, "timed out waiting for " + what);
+                Thread.Sleep(200);
+            }
+        }
+
+        /// <summary>Selects the Calendar (the first folder switch starts the provider) and waits for the guide.</summary>
+        public void Sync()
+        {
+            Run("select \"" + CalendarPath + "\"");
+            WaitUntil(() => Appointments("BBC One").Length >= 6 && Appointments("Kids Three").Length >= 6, "the guide in the channel folders");
+        }
+
+        public Outlook.AppointmentItem[] Appointments(string channel)
+        {
+            return Invoke(() =>
+            {
+                StandInFolder folder = ((StandInNameSpace)Host.Application.Session).FindFolder(CalendarPath + "/" + channel);
+                return folder == null ? new Outlook.AppointmentItem[0] : folder.Items.Cast<Outlook.AppointmentItem>().ToArray();
+            });
+        }
+
+        public string Property(Outlook.AppointmentItem item, string name)
+        {
+            return Invoke(() =>
+            {
+                Outlook.UserProperty p = item.UserProperties.Find(name, true);
+                return p == null ? null : p.Value as string;
+            });
+        }
+
+        public void Dispose()
+        {
+            Host.Dispose();
+            if (Server != null)
+                Server.Dispose();
+        }
+    }
+}
