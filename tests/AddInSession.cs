@@ -21,15 +21,20 @@ namespace DVBLink_for_Outlook.Tests
     {
         public const string CalendarPath = "Personal Folders/Calendar";
         public int Port { get; private set; }
+        /// <summary>The add-in's log file of this session.</summary>
+        public string LogFile { get; } = System.IO.Path.GetTempFileName();
         public DvbLinkServer Server { get; private set; }
         public OutlookHost.Host Host { get; private set; }
 
-        public AddInSession(string outlookVersion = "16.0", bool withServer = true, Action<Settings> configure = null)
+        public AddInSession(string outlookVersion = "16.0", bool withServer = true, Action<Settings> configure = null, string serverUser = null, string serverPassword = null)
         {
+            // Each session stands for a new Outlook process: the add-in's statics start as in one.
+            SetStatic(typeof(AddinImpl.Background.Synchronizer), "ourMainContext", null);
+            SetStatic(typeof(AddinImpl.DynamicHandler), "ourSeriesSettings", new AddinImpl.ScheduleSettingMap());
             Port = FreePort();
             if (withServer)
             {
-                Server = new DvbLinkServer(Port, "guide.xml");
+                Server = new DvbLinkServer(Port, "guide.xml", serverUser, serverPassword);
                 Server.Start();
             }
             Host = new OutlookHost.Host(outlookVersion);
@@ -40,11 +45,16 @@ namespace DVBLink_for_Outlook.Tests
                 s.Reset();
                 s.DVBLinkServer = "127.0.0.1";
                 s.StreamingPort = (ushort)Port;
-                s.LogFile = "";
+                s.LogFile = LogFile;
                 s.ShowBalloon = false;
                 configure?.Invoke(s);
                 s.Save();
             });
+        }
+
+        static void SetStatic(Type type, string field, object value)
+        {
+            type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, value);
         }
 
         public static int FreePort()
@@ -83,7 +93,7 @@ namespace DVBLink_for_Outlook.Tests
             DateTime limit = DateTime.Now.AddSeconds(seconds);
             while (!Invoke(condition))
             {
-                Assert.True(DateTime.Now < limit, "timed out waiting for " + what);
+                Assert.True(DateTime.Now < limit, "timed out waiting for " + what + "; log:\n" + System.IO.File.ReadAllText(LogFile));
                 Thread.Sleep(200);
             }
         }
@@ -115,7 +125,12 @@ namespace DVBLink_for_Outlook.Tests
 
         public void Dispose()
         {
+            // The handler is disposed on quit; its finalizer would dispose it again during a later
+            // session and clear that session's statics (series settings, tray icon).
+            AddinImpl.DynamicHandler handler = ThisAddIn.Handler;
             Host.Dispose();
+            if (handler != null)
+                GC.SuppressFinalize(handler);
             if (Server != null)
                 Server.Dispose();
         }

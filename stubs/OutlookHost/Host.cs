@@ -56,7 +56,8 @@ namespace OutlookHost
 
         string myVersion;
         bool myUsesCommandBars;
-        Thread myThread;
+        static readonly object ourUiLock = new object();
+        static Control ourUiControl;
         Form myMainForm;
         TextBox myLogBox;
         volatile bool myRunning;
@@ -89,13 +90,8 @@ namespace OutlookHost
         /// </summary>
         public void Start()
         {
-            var ready = new ManualResetEvent(false);
-            myThread = new Thread(() => _UiThread(ready));
-            myThread.Name = "Outlook stand-in UI";
-            myThread.IsBackground = true;
-            myThread.SetApartmentState(ApartmentState.STA);
-            myThread.Start();
-            ready.WaitOne();
+            _StartUiThread();
+            ourUiControl.Invoke((MethodInvoker)_ShowMainWindow);
             StartReport = _Run(_StartAddIn);
             _Log(StartReport);
         }
@@ -178,7 +174,40 @@ namespace OutlookHost
 
         #region UI thread and loops
 
-        void _UiThread(ManualResetEvent ready)
+        /// <summary>
+        /// Starts the process's one UI thread, as Outlook has one: Mono's WindowsFormsSynchronizationContext
+        /// posts through one control, made on the first UI thread, so every Host of a process shares it.
+        /// </summary>
+        static void _StartUiThread()
+        {
+            lock (ourUiLock)
+            {
+                if (ourUiControl != null)
+                    return;
+                var ready = new ManualResetEvent(false);
+                var thread = new Thread(() =>
+                {
+                    ourUiControl = new Control();
+                    ourUiControl.CreateControl();
+                    // Outlook's Win32 loop also serves the WPF Dispatcher (DispatcherTimer); here a
+                    // WinForms timer pushes a Dispatcher frame that ends once the Dispatcher's queue is idle.
+                    var pump = new System.Windows.Forms.Timer();
+                    pump.Interval = 50;
+                    pump.Tick += _PumpDispatcher;
+                    pump.Start();
+                    System.Windows.Forms.Application.ThreadException += _OnThreadException;
+                    ready.Set();
+                    System.Windows.Forms.Application.Run();
+                });
+                thread.Name = "Outlook stand-in UI";
+                thread.IsBackground = true;
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                ready.WaitOne();
+            }
+        }
+
+        void _ShowMainWindow()
         {
             myMainForm = new Form();
             myMainForm.Text = ourCaption;
@@ -190,27 +219,12 @@ namespace OutlookHost
             myLogBox.ScrollBars = ScrollBars.Vertical;
             myLogBox.Dock = DockStyle.Fill;
             myMainForm.Controls.Add(myLogBox);
+            myMainForm.FormClosed += (sender, e) => myRunning = false;
+            myMainForm.Show();
             // Outlook's main window: the add-in's FindWindow finds it, so dialogs and message boxes
             // get it as their owner.
             SetOutlookMainWindow(myMainForm.Handle, ourCaption);
-
-            // Outlook's Win32 loop also serves the WPF Dispatcher (DispatcherTimer); here a WinForms
-            // timer pushes a Dispatcher frame that ends once the Dispatcher's queue is idle.
-            var pump = new System.Windows.Forms.Timer();
-            pump.Interval = 50;
-            pump.Tick += _PumpDispatcher;
-            pump.Start();
-            System.Windows.Forms.Application.ThreadException += _OnThreadException;
-
             myRunning = true;
-            ready.Set();
-            System.Windows.Forms.Application.Run(myMainForm);
-            myRunning = false;
-
-            pump.Stop();
-            pump.Dispose();
-            System.Windows.Forms.Application.ThreadException -= _OnThreadException;
-            Dispatcher.CurrentDispatcher.InvokeShutdown();
         }
 
         static void _PumpDispatcher(object sender, EventArgs e)
@@ -221,11 +235,9 @@ namespace OutlookHost
             Dispatcher.PushFrame(frame);
         }
 
-        void _OnThreadException(object sender, ThreadExceptionEventArgs e)
+        static void _OnThreadException(object sender, ThreadExceptionEventArgs e)
         {
-            string text = "unhandled exception on the UI thread: " + e.Exception;
-            Console.Error.WriteLine(text);
-            _Log(text);
+            Console.Error.WriteLine("unhandled exception on the UI thread: " + e.Exception);
         }
 
         void _Log(string text)
@@ -313,7 +325,9 @@ namespace OutlookHost
                 if (open == null)
                     return (isDone ? result + Environment.NewLine : "") + "error: the UI thread is still busy after " + ourTimeoutSeconds + " s";
                 Form opened = open.LastOrDefault(f => !before.Contains(f));
-                if (isDone && (Thread.VolatileRead(ref myPending) == 0 || open.Count > 0))
+                // Each open dialog holds at most the command that opened it: a command waiting on a
+                // dialog that has just closed (a nested ShowDialog returning) must end first.
+                if (isDone && Thread.VolatileRead(ref myPending) <= open.Count)
                     return opened == null ? result : result + Environment.NewLine + _UiCall(() => _DescribeDialog(opened), limit);
                 if (!isDone && opened != null)
                     return _UiCall(() => _DescribeDialog(opened), limit);
@@ -368,8 +382,10 @@ namespace OutlookHost
             catch (Exception)
             {
             }
-            if (!myThread.Join(TimeSpan.FromSeconds(10)))
-                answer.AppendLine("error: the UI thread did not end");
+            for (DateTime end = DateTime.Now.AddSeconds(10); myRunning && DateTime.Now < end; )
+                Thread.Sleep(20);
+            if (myRunning)
+                answer.AppendLine("error: the main window did not close");
             myRunning = false;
             SetOutlookMainWindow(IntPtr.Zero, null);
             return answer.ToString().TrimEnd();
