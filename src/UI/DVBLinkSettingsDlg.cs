@@ -91,15 +91,7 @@ namespace AddinImpl.UI
             myCancelButton = new Button { Name = "cancelButton", Text = "Cancel", Location = new Point(333, 288), DialogResult = DialogResult.Cancel };
 
             Controls.AddRange(new Control[] { myTabControl, myBackupButton, myRestoreButton, myOkButton, myCancelButton });
-            Name = "DVBLinkSettingsDlg";
-            Text = "DVBLink Settings";
-            ClientSize = new Size(416, 322);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = myOkButton;
-            CancelButton = myCancelButton;
+            InitDialog("DVBLinkSettingsDlg", "DVBLink Settings", new Size(416, 322), myOkButton, myCancelButton);
         }
 
         private static T _AddRow<T>(TabPage page, T control, string label, int y) where T : Control

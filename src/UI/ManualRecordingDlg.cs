@@ -86,15 +86,7 @@ namespace AddinImpl.UI
             myCancelButton = new Button { Name = "cancelButton", Text = "Cancel", Location = new Point(267, 228), DialogResult = DialogResult.Cancel };
 
             Controls.AddRange(new Control[] { myOkButton, myCancelButton });
-            Name = "ManualRecordingDlg";
-            Text = "Manual Recording";
-            ClientSize = new Size(354, 263);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = myOkButton;
-            CancelButton = myCancelButton;
+            InitDialog("ManualRecordingDlg", "Manual Recording", new Size(354, 263), myOkButton, myCancelButton);
         }
 
         private T _AddRow<T>(T control, string label, int y) where T : Control

@@ -81,15 +81,7 @@ namespace AddinImpl.UI
             myCancelButton = new Button { Name = "cancelButton", Text = "Cancel", Location = new Point(235, 176), DialogResult = DialogResult.Cancel };
 
             Controls.AddRange(new Control[] { myTranscodingCheckBox, myAudioComboBox, myOkButton, myCancelButton });
-            Name = "TranscodingDlg";
-            Text = "Watch Settings";
-            ClientSize = new Size(322, 211);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
-            AcceptButton = myOkButton;
-            CancelButton = myCancelButton;
+            InitDialog("TranscodingDlg", "Watch Settings", new Size(322, 211), myOkButton, myCancelButton);
         }
 
         private NumericUpDown _AddNumeric(string name, string label, int y, int maximum)
