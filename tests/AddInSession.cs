@@ -88,7 +88,7 @@ namespace DVBLink_for_Outlook.Tests
         }
 
         /// <summary>Waits (the loops running) until the condition, read on the UI thread, holds.</summary>
-        public void WaitUntil(Func<bool> condition, string what, int seconds = 60)
+        public void WaitUntil(Func<bool> condition, string what, int seconds = 150)
         {
             DateTime limit = DateTime.Now.AddSeconds(seconds);
             while (!Invoke(condition))

@@ -13,7 +13,9 @@ namespace DVBLink_for_Outlook.Tests
         static AddInSession Start()
         {
             DateTime before = DateTime.UtcNow;
-            var s = new AddInSession();
+            // No log file: Mono now and then refuses the add-in's append (sharing violation), and
+            // the add-in then shows an error box that stops the job.
+            var s = new AddInSession(configure: c => c.LogFile = "");
             s.Sync();
             s.WaitUntil(() => Settings.Default.LastSync > before, "the first sync");
             return s;

@@ -25,7 +25,7 @@ namespace AddinImpl.UI
         private Int32 myDirection;
         private Int32 myCloseDelay;
         private NotifyIcon TrayIcon { get; set; }
-        private System.Timers.Timer myAnimateTimer;
+        private System.Windows.Forms.Timer myAnimateTimer;
         private List<Guid> myProcessingSrc;
         /// <summary>
         /// Shared by every instance; null or empty leaves the icon unset and makes Animate do
@@ -248,7 +248,7 @@ namespace AddinImpl.UI
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread from System.Timers.Timer, not the UI thread.
+        /// Runs on the UI thread that started the animation, as the tray icon is a UI object.
         /// </summary>
         private void ProcessAnimateTimer()
         {
@@ -289,7 +289,7 @@ namespace AddinImpl.UI
                 if (!myBlockTimer && myAnimateTimer != null)
                 {
                     myAnimateTimer.Stop();
-                    myAnimateTimer.Elapsed -= TrayIconAnimate_AnimateTimer;
+                    myAnimateTimer.Tick -= TrayIconAnimate_AnimateTimer;
                     myAnimateTimer = null;
                 }
                 Animate(true);
@@ -299,8 +299,8 @@ namespace AddinImpl.UI
                 myCloseDelay = ourCloseDelay;
                 if (!myBlockTimer && myAnimateTimer == null)
                 {
-                    myAnimateTimer = new System.Timers.Timer();
-                    myAnimateTimer.Elapsed += TrayIconAnimate_AnimateTimer;
+                    myAnimateTimer = new System.Windows.Forms.Timer();
+                    myAnimateTimer.Tick += TrayIconAnimate_AnimateTimer;
                     myAnimateTimer.Interval = 100;
                     myAnimateTimer.Start();
                 }

@@ -144,14 +144,18 @@ namespace DVBLinkServer
                 {
                     return; // closed
                 }
-                try
+                // Each request on its own thread, so a slow client does not hold up the others.
+                ThreadPool.QueueUserWorkItem(state =>
                 {
-                    _Handle(context);
-                }
-                catch
-                {
-                    // the client went away; go on with the next request
-                }
+                    try
+                    {
+                        _Handle(context);
+                    }
+                    catch
+                    {
+                        // the client went away
+                    }
+                });
             }
         }
 
