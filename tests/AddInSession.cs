@@ -93,8 +93,24 @@ namespace DVBLink_for_Outlook.Tests
             DateTime limit = DateTime.Now.AddSeconds(seconds);
             while (!Invoke(condition))
             {
-                Assert.True(DateTime.Now < limit, "timed out waiting for " + what + "; log:\n" + System.IO.File.ReadAllText(LogFile));
+                if (DateTime.Now >= limit)
+                {
+                    Assert.Fail("timed out waiting for " + what + "; log:\n" + Log());
+                }
                 Thread.Sleep(200);
+            }
+        }
+
+        /// <summary>
+        /// The log so far, read with the file shared for writing: under Mono a plain read refuses
+        /// the add-in's append meanwhile (sharing violation), and the Logger then drops the file.
+        /// </summary>
+        public string Log()
+        {
+            using (var stream = new System.IO.FileStream(LogFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
+            using (var reader = new System.IO.StreamReader(stream))
+            {
+                return reader.ReadToEnd();
             }
         }
 

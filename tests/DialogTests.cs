@@ -133,7 +133,7 @@ namespace DVBLink_for_Outlook.Tests
             using (var session = new AddInSession(configure: wrongPassword, serverUser: "tv", serverPassword: "secret"))
             {
                 session.Run("select \"" + AddInSession.CalendarPath + "\"");
-                session.WaitUntil(() => File.ReadAllText(session.LogFile).Contains("[NotAuthorized call:get_channels]"), "the refusal in the log");
+                session.WaitUntil(() => session.Log().Contains("[NotAuthorized call:get_channels]"), "the refusal in the log");
                 Assert.Equal(-1, _Count(session, AddInSession.CalendarPath + "/BBC One"));
 
                 // Without credentials the dialog's channel list shows the refusal.

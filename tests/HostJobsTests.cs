@@ -48,7 +48,7 @@ namespace DVBLink_for_Outlook.Tests
 
                 Assert.Contains("Cancel Processing", session.Run("tray-click Cancel Processing"));
                 session.WaitUntil(() => !Tray().HasProcessingSrc() && !Tray().Visible, "the tray icon to hide after the cancel", 10);
-                Assert.Contains("Processing Cancel", File.ReadAllText(session.LogFile));
+                Assert.Contains("Processing Cancel", session.Log());
 
                 Assert.Contains("[ ] Display balloon text", session.Run("tray"));
                 session.Run("tray-click Display balloon text");
@@ -64,7 +64,7 @@ namespace DVBLink_for_Outlook.Tests
             {
                 session.Run("select \"" + AddInSession.CalendarPath + "\"");
                 Assert.Contains("dialog \"DVBLink for Outlook\"", Dialog(session));
-                string log = File.ReadAllText(session.LogFile);
+                string log = session.Log();
                 Assert.Contains("[Info] Waiting for channels", log);
                 Assert.Contains("[Error]", log);
                 session.Run("press OK");
@@ -96,7 +96,7 @@ namespace DVBLink_for_Outlook.Tests
                 Assert.Null(Field(typeof(DynamicHandler), handler, "myDVBProvider"));
                 Assert.Null(Field(typeof(DynamicHandler), handler, "mySyncTimer"));
                 Assert.False(provider.IsBusy());
-                Assert.Contains("[Info] Exit", File.ReadAllText(session.LogFile));
+                Assert.Contains("[Info] Exit", session.Log());
                 Assert.Contains(">" + session.Port + "<", File.ReadAllText(backup));
             }
         }

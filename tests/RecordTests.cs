@@ -13,9 +13,7 @@ namespace DVBLink_for_Outlook.Tests
         static AddInSession Start()
         {
             DateTime before = DateTime.UtcNow;
-            // No log file: Mono now and then refuses the add-in's append (sharing violation), and
-            // the add-in then shows an error box that stops the job.
-            var s = new AddInSession(configure: c => c.LogFile = "");
+            var s = new AddInSession();
             s.Sync();
             s.WaitUntil(() => Settings.Default.LastSync > before, "the first sync");
             return s;

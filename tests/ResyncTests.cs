@@ -71,7 +71,7 @@ namespace DVBLink_for_Outlook.Tests
             using (var session = new AddInSession(configure: s => s.LoadEpgOnStart = false))
             {
                 session.Run("select \"" + AddInSession.CalendarPath + "\"");
-                session.WaitUntil(() => System.IO.File.ReadAllText(session.LogFile).Contains("3 channels restored"), "the restore");
+                session.WaitUntil(() => session.Log().Contains("3 channels restored"), "the restore");
                 session.Run("wait 2");
                 Assert.Empty(session.Folder(AddInSession.CalendarPath).Folders.Cast<object>());
             }

@@ -20,9 +20,9 @@ namespace DVBLink_for_Outlook.Tests
             session.WaitUntil(() => session.Appointments("BBC One").Any(which), "the item to watch");
             int index = Array.FindIndex(session.Appointments("BBC One"), a => which(a)) + 1;
             Assert.EndsWith("1 item(s) selected", session.Run("select \"" + AddInSession.CalendarPath + "/BBC One\" " + index));
-            int before = File.ReadAllLines(session.LogFile).Length;
+            int before = session.Log().Length;
             Assert.Equal("clicked btnWatch", session.Run("click btnWatch"));
-            string[] added = File.ReadAllLines(session.LogFile).Skip(before).ToArray();
+            string[] added = session.Log().Substring(before).Split('\n');
             const string starting = "[Info] Starting Player for stream: ";
             string file = added.Single(l => l.Contains(starting));
             file = file.Substring(file.IndexOf(starting) + starting.Length);
