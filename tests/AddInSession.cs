@@ -101,6 +101,19 @@ namespace DVBLink_for_Outlook.Tests
             }
         }
 
+        /// <summary>Asks for the open dialog's description until it contains the text.</summary>
+        public string WaitForDialog(string text)
+        {
+            DateTime limit = DateTime.Now.AddSeconds(30);
+            string dialog;
+            while (!(dialog = Run("dialog")).Contains(text))
+            {
+                Assert.True(DateTime.Now < limit, "timed out waiting for " + text + " in " + dialog);
+                Thread.Sleep(200);
+            }
+            return dialog;
+        }
+
         /// <summary>
         /// The log so far, read with the file shared for writing: under Mono a plain read refuses
         /// the add-in's append meanwhile (sharing violation), and the Logger then drops the file.

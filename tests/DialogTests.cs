@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using AddinImpl.License;
 using DVBLink.Mobile;
 using Xunit;
@@ -66,19 +65,6 @@ namespace DVBLink_for_Outlook.Tests
             }
         }
 
-        /// <summary>Asks for the open dialog's description until it contains the text.</summary>
-        static string _WaitForDialog(AddInSession session, string text)
-        {
-            DateTime limit = DateTime.Now.AddSeconds(30);
-            string dialog;
-            while (!(dialog = session.Run("dialog")).Contains(text))
-            {
-                Assert.True(DateTime.Now < limit, "timed out waiting for " + text + " in " + dialog);
-                Thread.Sleep(200);
-            }
-            return dialog;
-        }
-
         static int _Count(AddInSession session, string path)
         {
             return session.Invoke(() => session.Folder(path) == null ? -1 : session.Folder(path).Items.Count);
@@ -93,7 +79,7 @@ namespace DVBLink_for_Outlook.Tests
                 foreach (string set in new[] { "serverTextBox 127.0.0.1", "portNumeric " + session.Port, "userTextBox tv", "passwordTextBox secret", "settingsTabControl Channels" })
                     session.Run("set " + set);
                 session.Run("press loadChannelsButton");
-                _WaitForDialog(session, "channelStatusLabel: \"3 channels\"");
+                session.WaitForDialog("channelStatusLabel: \"3 channels\"");
                 Assert.Equal("channelsListBox = [x] BBC One, [ ] Channel Two, [x] Kids Three", session.Run("check channelsListBox Channel Two false"));
                 session.Run("set settingsTabControl Options");
                 Assert.Contains("FolderPickerForm", session.Run("press rootFolderButton"));
@@ -141,7 +127,7 @@ namespace DVBLink_for_Outlook.Tests
                 foreach (string set in new[] { "userTextBox", "passwordTextBox", "settingsTabControl Channels" })
                     session.Run("set " + set);
                 session.Run("press loadChannelsButton");
-                Assert.DoesNotContain("BBC One", _WaitForDialog(session, "channelStatusLabel: \"Error: NotAuthorized"));
+                Assert.DoesNotContain("BBC One", session.WaitForDialog("channelStatusLabel: \"Error: NotAuthorized"));
                 session.Run("press cancelButton");
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using AddinImpl;
 using AddinImpl.Provider;
 using AddinImpl.UI;
@@ -22,19 +21,6 @@ namespace DVBLink_for_Outlook.Tests
         static TrayIconAnimate Tray()
         {
             return (TrayIconAnimate)Field(typeof(Logger), null, "ourTrayIcon");
-        }
-
-        /// <summary>Polls the "dialog" command until a dialog is open.</summary>
-        static string Dialog(AddInSession session)
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                string dialog = session.Run("dialog");
-                if (dialog != "no dialog open")
-                    return dialog;
-                Thread.Sleep(200);
-            }
-            return "no dialog open";
         }
 
         [Fact]
@@ -63,7 +49,7 @@ namespace DVBLink_for_Outlook.Tests
             using (var session = new AddInSession(withServer: false, configure: s => s.ShowMessageBox = true))
             {
                 session.Run("select \"" + AddInSession.CalendarPath + "\"");
-                Assert.Contains("dialog \"DVBLink for Outlook\"", Dialog(session));
+                session.WaitForDialog("dialog \"DVBLink for Outlook\"");
                 string log = session.Log();
                 Assert.Contains("[Info] Waiting for channels", log);
                 Assert.Contains("[Error]", log);
@@ -71,7 +57,8 @@ namespace DVBLink_for_Outlook.Tests
 
                 // A log file that cannot be written is dropped from the settings, with a message.
                 session.Invoke(() => { Settings.Default.LogFile = Path.GetTempPath(); Settings.Default.Save(); });
-                Assert.Contains("Can't write to log file:" + Path.GetTempPath(), session.Run("click btnResync") + Dialog(session));
+                session.Run("click btnResync");
+                session.WaitForDialog("Can't write to log file:" + Path.GetTempPath());
                 Assert.Equal("", session.Invoke(() => Settings.Default.LogFile));
             }
         }
