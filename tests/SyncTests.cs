@@ -1,5 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using AddinImpl.Background;
+using AddinImpl.Provider;
+using DVBLink.Mobile;
 using Xunit;
 using Settings = DVBLink_for_Outlook.Properties.Settings;
 
@@ -26,6 +33,54 @@ namespace DVBLink_for_Outlook.Tests
                 Assert.Equal("bbc1.uk", session.Property(detectives, "EpgChannelID"));
                 Assert.False(string.IsNullOrEmpty(session.Property(detectives, "EpgProgramID")));
                 session.WaitUntil(() => Settings.Default.LastSync >= before, "LastSync", 90);
+            }
+        }
+
+        /// <summary>Each request's worker, against a server that takes the request and never answers.</summary>
+        [Fact]
+        public void ARequestTheServerLeavesUnansweredEndsWithAnErrorOrWhenDisposed()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var server = new DVBLinkParams("127.0.0.1", (ushort)((IPEndPoint)listener.LocalEndpoint).Port, "", "");
+                Func<int, EventHandler, DVBLinkThread> start = (wait, hasResult) =>
+                {
+                    var thread = new DVBLinkThread(new DVBLinkParams(DataProvider.GET_CHANNELS_CMD, new ChannelsRequest(), server), wait, null);
+                    thread.HasResult += hasResult;
+                    thread.StartThread();
+                    return thread;
+                };
+
+                // No data within the wait: the caller is told with an error result.
+                using (var told = new ManualResetEventSlim())
+                {
+                    DVBLinkThread silent = start(1, (sender, args) => told.Set());
+                    using (listener.AcceptTcpClient())
+                        Assert.True(told.Wait(10000), "no result after the wait");
+                    DVBLinkResult result = silent.GetData().Single();
+                    Assert.Equal(StatusCode.ConnectionError, result.ErrorCode.Status);
+                    Assert.IsType<TimeoutException>(result.ErrorCode.ex);
+                    silent.Dispose();
+                }
+
+                // Disposed while waiting: the request is cancelled and its connection closed.
+                DVBLinkThread waiting = start(60, null);
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    waiting.Dispose();
+                    client.ReceiveTimeout = 10000;
+                    try
+                    {
+                        while (client.GetStream().Read(new byte[4096], 0, 4096) > 0) { }
+                    }
+                    catch (IOException e) when ((e.InnerException as SocketException)?.SocketErrorCode == SocketError.ConnectionReset) { }
+                }
+            }
+            finally
+            {
+                listener.Stop();
             }
         }
     }

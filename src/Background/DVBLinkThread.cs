@@ -27,14 +27,23 @@ namespace AddinImpl.Background
         {
             Dispose();
         }
+        /// <summary>
+        /// Cancels the provider's request and stops the thread before the parameters are cleared,
+        /// so no request runs on and no result is queued without them.
+        /// </summary>
         public override void Dispose()
         {
+            DataProvider provider = myProvider;
+            if (provider != null)
+            {
+                provider.Cancel();
+            }
+            Logger.RemoveProcessingSrc(ID);
+            base.Dispose();
             if (myParam != null)
             {
                 myParam = null;
             }
-            Logger.RemoveProcessingSrc(ID);
-            base.Dispose();
         }
 
         protected override string GetThreadName()
@@ -96,6 +105,7 @@ namespace AddinImpl.Background
             lock (myResults)
             {
                 myResults.Add(new DVBLinkResult(myParam, result_data, StatusCode.Ok));
+                myDataReceived = true;
                 // Every result resets the idle timer, so a long stream of replies is not cut off
                 // by the timeout.
                 myLastResultTime = DateTime.Now;
@@ -137,12 +147,17 @@ namespace AddinImpl.Background
             }
             else
             {
-                // Timing out ends the thread with no error result queued, so the caller gets no
-                // sign of it.
+                // Timing out ends the thread; a request that got no data at all ends with a
+                // ConnectionError result, so the caller learns of it.
                 if ((DateTime.Now - myLastResultTime).TotalSeconds > myMaxWaitForServerSeconds)
                 {
                     myProvider.Cancel();
                     myProvider = null;
+                    if (!myDataReceived)
+                    {
+                        ErrorProcessing(myParam.Command, new ResultStatus(StatusCode.ConnectionError,
+                            new TimeoutException("No data from the server for " + myMaxWaitForServerSeconds + " seconds")));
+                    }
                     return false;
                 }
             }
@@ -154,6 +169,7 @@ namespace AddinImpl.Background
         DVBLinkParams myParam;
         DataProvider myProvider;
         DateTime myLastResultTime;
+        bool myDataReceived;
         int myMaxWaitForServerSeconds;
         Guid ID;
     }

@@ -28,19 +28,23 @@ namespace AddinImpl.Background
         }
 
         /// <summary>
-        /// A null EventArgs is replaced by EventArgs.Empty on both paths.
+        /// A null EventArgs is replaced by EventArgs.Empty on both paths. The handler and the
+        /// synchronization object are read once, as the UI thread may unsubscribe or dispose
+        /// meanwhile.
         /// </summary>
         protected void NotifyHasResults(EventArgs e = null)
         {
-            if (HasResult != null)
+            EventHandler handler = HasResult;
+            ISynchronizeInvoke syncObj = mySynchronizationObject;
+            if (handler != null)
             {
-                if (mySynchronizationObject != null && mySynchronizationObject.InvokeRequired)
+                if (syncObj != null && syncObj.InvokeRequired)
                 {
-                    mySynchronizationObject.Invoke(HasResult, new object[] { this, (e == null ? EventArgs.Empty : e) });
+                    syncObj.Invoke(handler, new object[] { this, (e == null ? EventArgs.Empty : e) });
                 }
                 else
                 {
-                    HasResult(this, e == null ? EventArgs.Empty : e);
+                    handler(this, e == null ? EventArgs.Empty : e);
                 }
             }
         }

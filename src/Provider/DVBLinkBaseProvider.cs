@@ -43,6 +43,8 @@ namespace AddinImpl.Provider
         }
         public virtual void Dispose()
         {
+            // Once disposed, the finalizers need not cancel and dispose again.
+            GC.SuppressFinalize(this);
             try
             {
                 // The timer is stopped before the threads are cancelled so no cleanup tick runs on

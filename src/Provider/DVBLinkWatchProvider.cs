@@ -129,9 +129,21 @@ namespace AddinImpl.Provider
             }
         }
 
+        /// <summary>
+        /// Exited is raised on a pool thread: the cancel runs on the UI thread, and only while the
+        /// exited process is still the current player's.
+        /// </summary>
         private void PlayerProcess_Exited(object sender, EventArgs args)
         {
-            Cancel();
+            if (InvokeRequired)
+            {
+                Invoke(new EventHandler(PlayerProcess_Exited), new object[] { sender, args });
+                return;
+            }
+            if (myPlayer != null && myPlayer.PlayerProcess == sender)
+            {
+                Cancel();
+            }
         }
         void _Watch(EpgListingKey key)
         {
