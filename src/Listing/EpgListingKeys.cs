@@ -40,8 +40,8 @@ namespace AddinImpl.Listing
             {
                 try
                 {
-                    // Parse failures are swallowed, so a bad schedule leaves ItemSchedule null or
-                    // set without recordings and RecordingID empty.
+                    // Parse failures are logged; a bad schedule leaves ItemSchedule null or set
+                    // without recordings and RecordingID empty.
                     ItemSchedule = DataProvider.Deserialize<Schedule>(sched);
                     if (ItemSchedule != null && recordings != null)
                     {
@@ -63,8 +63,9 @@ namespace AddinImpl.Listing
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Logger.Log(ex, "(schedule of " + EpgProgramID + ")");
                 }
             }
         }

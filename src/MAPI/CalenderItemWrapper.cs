@@ -109,8 +109,8 @@ namespace AddinImpl.MAPI
                 try
                 {
                     AttachmentWrapper imageAtt;
-                    // The using block releases whichever wrapper imageAtt holds when it ends,
-                    // including the one created inside it.
+                    // The using block releases the wrapper found; one created inside it is released
+                    // there.
                     using (imageAtt = GetAttachment(imageCid, null))
                     {
                         if (imageAtt == null)
@@ -122,6 +122,7 @@ namespace AddinImpl.MAPI
                             var att = CalenderItem.Attachments.Add(tempImageFile, OlAttachmentType.olByValue, Type.Missing, MediaStreams.Stream.Name);
                             imageAtt = new AttachmentWrapper(att);
                             imageAtt.ContentId = imageCid;
+                            imageAtt.Dispose();
                         }
                     }
                 }
@@ -322,7 +323,10 @@ namespace AddinImpl.MAPI
             get
             {
                 // Throws if ParentFolder is null, that is when the item's parent is not a folder.
-                return ParentFolder.StoreID;
+                using (var pfolder = ParentFolder)
+                {
+                    return pfolder.StoreID;
+                }
             }
         }
     }

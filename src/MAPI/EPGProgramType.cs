@@ -224,8 +224,8 @@ namespace AddinImpl.MAPI
         {
             // Both "; " and ";" are accepted as separators, for example "Record; Drama;News" gives
             // Record, Drama and News; a name with a leading space after other separators keeps
-            // that space, and an empty string gives one empty entry.
-            return new List<string>(curCat.Replace(splitArrayCharWithSpace, splitArrayChar).Split(splitArrayChar[0]));
+            // that space, and an empty string gives no entry.
+            return new List<string>(curCat.Replace(splitArrayCharWithSpace, splitArrayChar).Split(new[] { splitArrayChar[0] }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         /// <summary>

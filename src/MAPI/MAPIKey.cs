@@ -20,8 +20,8 @@ namespace AddinImpl.MAPI
 
         public void Empty()
         {
-            // After Empty the fields are null, so GetHashCode throws until they are set again.
-            entryID = storeID = null;
+            // Empty strings, as the constructor makes of null ids, so hashing still works.
+            entryID = storeID = String.Empty;
         }
 
         public bool Valid { get { return !String.IsNullOrEmpty(entryID) && !String.IsNullOrEmpty(storeID); } }

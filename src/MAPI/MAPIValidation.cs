@@ -32,14 +32,15 @@ namespace AddinImpl.MAPI
 
             string error = String.Empty;
             // errors is matched to propNames by index, and null entries mean success; it throws
-            // even when every entry is null.
+            // only when an entry holds an error.
             for (int i = 0; i < errors.Length; i++)
             {
                 if (errors[i] != null)
                     error += propNames[i] + " error:" + errors[i].ToString() + Environment.NewLine;
             }
 
-            throw new COMException(error);
+            if (error.Length > 0)
+                throw new COMException(error);
         }
     }
 }

@@ -84,12 +84,12 @@ namespace AddinImpl.MAPI
                                         int fItemIndex = 0;
                                         foreach (KeyValuePair<string, string> item in myDropDownItemIndexl2ID)
                                         {
-                                            if (item.Value == id2)
+                                            // Only this control's keys count: the tag prefix is
+                                            // stripped to recover the index, for example "chan3"
+                                            // becomes 3.
+                                            if (item.Value == id2 && item.Key.StartsWith(ctrl.Tag)
+                                                && int.TryParse(item.Key.Substring(ctrl.Tag.Length), out fItemIndex))
                                             {
-                                                // Strips the tag prefix from the key to recover the
-                                                // index, for example "chan3" becomes 3. Throws if
-                                                // the remainder is not numeric.
-                                                fItemIndex = System.Convert.ToInt32(item.Key.Replace(ctrl.Tag, ""));
                                                 break;
                                             }
                                         }

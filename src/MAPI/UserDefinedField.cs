@@ -101,8 +101,8 @@ namespace AddinImpl.MAPI
 
         public override int GetHashCode()
         {
-            // Throws when the format is null, as the single-definition constructor leaves it.
-            return base.GetHashCode() ^ myfieldFormat.GetHashCode();
+            // A null (default) format, as the single-definition constructor leaves it, adds nothing.
+            return base.GetHashCode() ^ (myfieldFormat == null ? 0 : myfieldFormat.GetHashCode());
         }
     }
 }

@@ -391,7 +391,7 @@ namespace AddinImpl.Processor
                                         // their appointments are deleted. Guide appointments stay,
                                         // with their recording categories and schedule fields
                                         // cleared.
-                                        if (key.ItemSchedule != null && key.ItemSchedule.IsManual())
+                                        if (key != null && key.ItemSchedule != null && key.ItemSchedule.IsManual())
                                         {
                                             Logger.LogInfo("Deleting manual schedule:" + calItem.CalenderItem.Subject);
                                             calItem.CalenderItem.Delete();
@@ -548,7 +548,10 @@ namespace AddinImpl.Processor
                         {
                             ProcessCleaning(cleaner, data);
                         }
-                        catch { }
+                        catch (Exception e)
+                        {
+                            Logger.Log(e, MethodBase.GetCurrentMethod().Name);
+                        }
                         continue;
                     }
 
@@ -806,10 +809,12 @@ namespace AddinImpl.Processor
                 // If ProcessList became null before this catch runs, the lock itself throws.
                 lock (ProcessList)
                 {
-                    // The failing channel is cleared on its data. If the root folder is no longer
-                    // valid, the whole sync is cancelled instead of failing again on each tick.
-                    Logger.Log(e, "(Epg:" + data.EpgChannel.Name + ")");
-                    data.EpgChannel = null;
+                    // The failing channel is cleared on its data, if the next work item was taken.
+                    // If the root folder is no longer valid, the whole sync is cancelled instead
+                    // of failing again on each tick.
+                    Logger.Log(e, "(Epg:" + (data == null ? string.Empty : data.EpgChannel.Name) + ")");
+                    if (data != null)
+                        data.EpgChannel = null;
                     if (!myParent.IsRootFolderValid())
                         myParent.Cancel();
                     return;
