@@ -13,6 +13,7 @@ namespace AddinImpl
     public static class Logger
     {
         static TrayIconAnimate ourTrayIcon;
+        static readonly object ourTrayIconLock = new object();
         public static string ourLogFile
         {
             get
@@ -40,11 +41,11 @@ namespace AddinImpl
 
         public static void AddProcessingSrc(Guid obj)
         {
-            if (ourTrayIcon != null)
+            // The tray icon is checked under the lock, so these calls from other threads are
+            // serialized with FreeTrayIcon. Log does not take this lock.
+            lock (ourTrayIconLock)
             {
-                // The tray icon itself is the lock object, so these calls from other threads are
-                // serialized with FreeTrayIcon. Log does not take this lock.
-                lock (ourTrayIcon)
+                if (ourTrayIcon != null)
                 {
                     ourTrayIcon.AddProcessingSrc(obj);
                 }
@@ -53,9 +54,9 @@ namespace AddinImpl
 
         public static void RemoveProcessingSrc(Guid obj)
         {
-           if (ourTrayIcon != null)
+            lock (ourTrayIconLock)
             {
-                lock (ourTrayIcon)
+                if (ourTrayIcon != null)
                 {
                     ourTrayIcon.RemoveProcessingSrc(obj);
                 }
@@ -63,9 +64,9 @@ namespace AddinImpl
         }
         public static void FreeTrayIcon()
         {
-            if (ourTrayIcon != null)
+            lock (ourTrayIconLock)
             {
-                lock (ourTrayIcon)
+                if (ourTrayIcon != null)
                 {
                     ourTrayIcon.Visible = false;
                     ourTrayIcon.Dispose();
@@ -95,11 +96,15 @@ namespace AddinImpl
 
         public static void Log(string message, LogMessageType logType, bool forceBalloonTip=false)
         {
+            // Set only while the log file is written, so that only its failure drops the file.
+            string logFile = null;
             try
             {
                 if (!string.IsNullOrEmpty(ourLogFile))
                 {
-                    System.IO.File.AppendAllText(ourLogFile, System.DateTime.Now.ToShortDateString() + " " + System.DateTime.Now.ToLongTimeString() + ": [" + logType.ToString() + "] " + message + Environment.NewLine);
+                    logFile = ourLogFile;
+                    System.IO.File.AppendAllText(logFile, System.DateTime.Now.ToShortDateString() + " " + System.DateTime.Now.ToLongTimeString() + ": [" + logType.ToString() + "] " + message + Environment.NewLine);
+                    logFile = null;
                 }
 
                 if (ourTrayIcon != null)
@@ -140,10 +145,10 @@ namespace AddinImpl
             }
             catch (Exception e)
             {
-                // When writing fails, the log file setting is cleared and saved, so later messages
-                // skip the file and do not raise this same error again.
-                string errormsg = string.IsNullOrEmpty(ourLogFile) ? "Error during log processing:" + e.Message : "Can't write to log file:" + ourLogFile+ " Error:"+e.Message;
-                if (!string.IsNullOrEmpty(ourLogFile))
+                // When writing the file fails, the log file setting is cleared and saved, so later
+                // messages skip the file and do not raise this same error again.
+                string errormsg = string.IsNullOrEmpty(logFile) ? "Error during log processing:" + e.Message : "Can't write to log file:" + logFile+ " Error:"+e.Message;
+                if (!string.IsNullOrEmpty(logFile))
                 {
                     Properties.Settings.Default.LogFile = "";
                     Properties.Settings.Default.Save();

@@ -58,7 +58,7 @@ namespace AddinImpl.UI
 
         /// <summary>
         /// The finalizer runs Dispose, which touches the tray icon and the shared icon list from
-        /// the finalizer thread.
+        /// the finalizer thread, unless Dispose has run already.
         /// </summary>
         ~TrayIconAnimate()
         {
@@ -160,6 +160,7 @@ namespace AddinImpl.UI
 
         public virtual void Dispose()
         {
+            GC.SuppressFinalize(this);
             if (TrayIcon != null)
             {
                 if (TrayIcon.ContextMenu != null)
@@ -314,7 +315,7 @@ namespace AddinImpl.UI
 
         private void _Animate(Boolean reset)
         {
-            if (ourIconsList == null)
+            if (ourIconsList == null || ourIconsList.Count == 0)
             {
                 return;
             }
@@ -324,10 +325,10 @@ namespace AddinImpl.UI
                 myIconindex = 0;
                 myDirection = 1;
             }
-            else
+            else if (ourIconsList.Count > 1)
             {
                 // Ping-pong animation: the direction flips at either end, so with 4 icons the
-                // index runs 0,1,2,3,2,1,0,1 and so on.
+                // index runs 0,1,2,3,2,1,0,1 and so on; a single icon stays.
                 if (ourIconsList.Count <= (myIconindex + myDirection)
                     || (myIconindex + myDirection) < 0)
                 {

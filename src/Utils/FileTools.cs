@@ -175,9 +175,8 @@ namespace AddinImpl.Utils
                 using (var stream = GetImageStreamFromFile(imageName))
                 {
                     string file = TempFile(imageName);
-                    // OpenWrite does not truncate, so if the old temp file was longer its trailing
-                    // bytes remain.
-                    using (FileStream fstrm = File.OpenWrite(file))
+                    // Create truncates, so no trailing bytes of a longer old temp file remain.
+                    using (FileStream fstrm = File.Create(file))
                     {
                         CopyStream(stream, fstrm);
                         fstrm.Close();
@@ -222,7 +221,10 @@ namespace AddinImpl.Utils
                 {
                     if (stream != null)
                     {
-                        return PictureConvertor.ImageToPictureDisp(new Bitmap(stream));
+                        using (Bitmap bitmap = new Bitmap(stream))
+                        {
+                            return PictureConvertor.ImageToPictureDisp(bitmap);
+                        }
                     }
                 }
             }

@@ -22,7 +22,8 @@ namespace AddinImpl.Utils
 
             foreach (CultureInfo org in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
             {
-                RegionInfo country = new RegionInfo(org.LCID);
+                // By name: many specific cultures share the custom placeholder LCID.
+                RegionInfo country = new RegionInfo(org.Name);
                 if (result.Where(p => p.Name == country.Name).Count() == 0)
                 {
                     result.Add(country);
