@@ -65,18 +65,18 @@ namespace AddinImpl
                 TrayIconAnimate.ourIconsList = ImageAnimate.CreateIcons(FileTools.GetIcon("EpgSync.ico"), FileTools.GetIcon("Calendar.ico"), 15);
 
                 // Create a tray icon.
-                System.Windows.Forms.ContextMenu ourMenu = new System.Windows.Forms.ContextMenu();
-                MenuItem myMenuCancel = new MenuItem("Cancel Processing");
-                myMenuCancel.Click += new EventHandler(DynamicHandler_CancelProcessing);
-                ourMenu.MenuItems.Add(myMenuCancel);
+                System.Windows.Forms.ContextMenu trayMenu = new System.Windows.Forms.ContextMenu();
+                MenuItem menuCancel = new MenuItem("Cancel Processing");
+                menuCancel.Click += new EventHandler(DynamicHandler_CancelProcessing);
+                trayMenu.MenuItems.Add(menuCancel);
                 myMenuShowBalloons = new MenuItem("Display balloon text");
                 myMenuShowBalloons.Click += DynamicHandler_DisplayBalloon;
                 // The check mark is refreshed each time the menu opens, so a ShowBalloon change
                 // made elsewhere shows up on the next popup.
-                ourMenu.Popup += DynamicHandler_UpdateTrayIconMenuItems;
-                ourMenu.MenuItems.Add(myMenuShowBalloons);
+                trayMenu.Popup += DynamicHandler_UpdateTrayIconMenuItems;
+                trayMenu.MenuItems.Add(myMenuShowBalloons);
 
-                Logger.AllocTrayIcon(ourMenu);
+                Logger.AllocTrayIcon(trayMenu);
             }
             catch (Exception e)
             {
@@ -112,12 +112,12 @@ namespace AddinImpl
 
         private void DynamicHandler_DisplayBalloon(object sender, EventArgs e)
         {
-            MenuItem myMenuItem = sender as MenuItem;
-            if (myMenuItem != null)
+            MenuItem menuItem = sender as MenuItem;
+            if (menuItem != null)
             {
                 // Checked still holds the value from before the click, so the saved setting is its
                 // inverse. The next popup applies it to the check mark.
-                Properties.Settings.Default.ShowBalloon = !myMenuItem.Checked;
+                Properties.Settings.Default.ShowBalloon = !menuItem.Checked;
                 Properties.Settings.Default.Save();
             }
         }
@@ -487,16 +487,16 @@ namespace AddinImpl
             return false;
         }
 
-        public void OnComboBoxSelectionChanged(OfficeCommandControl control, string id, int integer)
+        public void OnComboBoxSelectionChanged(OfficeCommandControl control, string id, int index)
         {
-            _OnComboBoxSelectionChanged(control, id, integer);
+            _OnComboBoxSelectionChanged(control, id, index);
         }
 
         /// <summary>
         /// Stores the drop-down choice in the cached series setting for this control. When no
         /// setting is cached, the choice is dropped.
         /// </summary>
-        private void _OnComboBoxSelectionChanged(OfficeCommandControl control, string id, int integer)
+        private void _OnComboBoxSelectionChanged(OfficeCommandControl control, string id, int index)
         {
             try
             {

@@ -39,7 +39,7 @@ namespace AddinImpl
             }
         }
 
-        public static void AddProcessingSrc(Guid obj)
+        public static void AddProcessingSrc(Guid srcID)
         {
             // The tray icon is checked under the lock, so these calls from other threads are
             // serialized with FreeTrayIcon. Log does not take this lock.
@@ -47,18 +47,18 @@ namespace AddinImpl
             {
                 if (ourTrayIcon != null)
                 {
-                    ourTrayIcon.AddProcessingSrc(obj);
+                    ourTrayIcon.AddProcessingSrc(srcID);
                 }
             }
         }
 
-        public static void RemoveProcessingSrc(Guid obj)
+        public static void RemoveProcessingSrc(Guid srcID)
         {
             lock (ourTrayIconLock)
             {
                 if (ourTrayIcon != null)
                 {
-                    ourTrayIcon.RemoveProcessingSrc(obj);
+                    ourTrayIcon.RemoveProcessingSrc(srcID);
                 }
             }
         }
@@ -89,9 +89,9 @@ namespace AddinImpl
             Log(e.Message + "[" + e.Source + "]" + extra + "-Trace:" + e.StackTrace, LogMessageType.Error);
         }
 
-        public static void LogInfo(string msg, bool forceBallonTip = false)
+        public static void LogInfo(string msg, bool forceBalloonTip = false)
         {
-            Log(msg, LogMessageType.Info, forceBallonTip);
+            Log(msg, LogMessageType.Info, forceBalloonTip);
         }
 
         public static void Log(string message, LogMessageType logType, bool forceBalloonTip=false)

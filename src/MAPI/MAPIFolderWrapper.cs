@@ -116,7 +116,7 @@ namespace AddinImpl.MAPI
         private ItemsWrapper _FindItems(List<UserDefinedFieldValue> uDefList, Outlook.OlItemType olType)
         {
             string filter = "";
-            char c = '\"';
+            char quote = '\"';
 
             for (int i = 0; i < uDefList.Count; i++)
             {
@@ -133,9 +133,9 @@ namespace AddinImpl.MAPI
                 // The exists tag in a value asks for any item where the field is set, not for
                 // equality with the tag text.
                 if (uDefList[i].Text != ProcessListingData.ourExistsTag)
-                    filter += c + "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/" + uDefList[i].PropertyName + c + " ='" + EscapeFilterValue(uDefList[i].Text) + "'";
+                    filter += quote + "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/" + uDefList[i].PropertyName + quote + " ='" + EscapeFilterValue(uDefList[i].Text) + "'";
                 else
-                    filter += "NOT(" + c + "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/" + uDefList[i].PropertyName + c + " IS NULL)";
+                    filter += "NOT(" + quote + "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/" + uDefList[i].PropertyName + quote + " IS NULL)";
             }
 
             if (!String.IsNullOrEmpty(filter))

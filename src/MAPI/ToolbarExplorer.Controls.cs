@@ -95,7 +95,7 @@ namespace AddinImpl.MAPI
                 {
                     combo.AddItem(item.Label ?? "", System.Type.Missing);
                 }
-                myDropDownItemIndexl2ID[tag + index.ToString()] = item.ID;
+                myDropDownItemIndex2ID[tag + index.ToString()] = item.ID;
             }
         }
     }

@@ -22,12 +22,12 @@ namespace AddinImpl.MAPI
         /// Maps the control tag followed by the list index (for example tag "chan" and index 3 give
         /// "chan3") to the item ID; nothing in this file adds entries.
         /// </summary>
-        Dictionary<string, string> myDropDownItemIndexl2ID = new Dictionary<string, string>();
+        Dictionary<string, string> myDropDownItemIndex2ID = new Dictionary<string, string>();
         /// <summary>
         /// Tags of controls created with an empty label and LabelDynamic set; only these get their
         /// caption refreshed from the handler.
         /// </summary>
-        List<string> myDynamicLableIDs = new List<string>();
+        List<string> myDynamicLabelIDs = new List<string>();
         List<CommandBar> myToolbars = new List<CommandBar>();
 
         
@@ -64,7 +64,7 @@ namespace AddinImpl.MAPI
                         {
                             var barCtrl = new ToolbarCommandControl(ctrl, Explorer);
                             ctrl.Enabled = ThisAddIn.Handler.IsControlEnabled(barCtrl);
-                            if (myDynamicLableIDs.Contains(ctrl.Tag))
+                            if (myDynamicLabelIDs.Contains(ctrl.Tag))
                             {
                                 ctrl.Caption = ThisAddIn.Handler.OnGetControlLabel(barCtrl);
                             }
@@ -78,16 +78,16 @@ namespace AddinImpl.MAPI
                                     CommandBarComboBox combo = ctrl as CommandBarComboBox;
                                     if (combo != null)
                                     {
-                                        string id2 = ThisAddIn.Handler.OnGetSelectedItemID(barCtrl);
+                                        string selectedID = ThisAddIn.Handler.OnGetSelectedItemID(barCtrl);
                                         // Stays 0 when no mapped item matches the selected ID, so
                                         // the combo then selects index 0.
                                         int fItemIndex = 0;
-                                        foreach (KeyValuePair<string, string> item in myDropDownItemIndexl2ID)
+                                        foreach (KeyValuePair<string, string> item in myDropDownItemIndex2ID)
                                         {
                                             // Only this control's keys count: the tag prefix is
                                             // stripped to recover the index, for example "chan3"
                                             // becomes 3.
-                                            if (item.Value == id2 && item.Key.StartsWith(ctrl.Tag)
+                                            if (item.Value == selectedID && item.Key.StartsWith(ctrl.Tag)
                                                 && int.TryParse(item.Key.Substring(ctrl.Tag.Length), out fItemIndex))
                                             {
                                                 break;
@@ -272,8 +272,8 @@ namespace AddinImpl.MAPI
                 if (string.IsNullOrEmpty(label))
                 {
                     label = "";
-                    if (!myDynamicLableIDs.Contains(def.ID) && def.LabelDynamic)
-                        myDynamicLableIDs.Add(def.ID);
+                    if (!myDynamicLabelIDs.Contains(def.ID) && def.LabelDynamic)
+                        myDynamicLabelIDs.Add(def.ID);
                 }
                 ctrl.Caption = label;
                 ctrl.TooltipText = def.Screentip ?? "";
@@ -347,10 +347,10 @@ namespace AddinImpl.MAPI
             RibbonDefinition def = new RibbonDefinition(ribbonXML);
             foreach(ToolBarDefinition bar in def.Toolbars)
             {
-                CommandBar Bar = GetToolbar(bar);
-                if (Bar != null)
+                CommandBar toolbar = GetToolbar(bar);
+                if (toolbar != null)
                 {
-                    CreateControls(Bar, bar.Groups);
+                    CreateControls(toolbar, bar.Groups);
                 }
             }
             InvalidateControl(null);
@@ -414,11 +414,11 @@ namespace AddinImpl.MAPI
                     // Rebuilds the same tag-plus-index key used by InvalidateControl; unmapped
                     // indexes are ignored.
                     string key = ctrl.Tag + box.ListIndex.ToString();
-                    if (myDropDownItemIndexl2ID.ContainsKey(key))
+                    if (myDropDownItemIndex2ID.ContainsKey(key))
                     {
                         ThisAddIn.Handler.OnComboBoxSelectionChanged(
                             new ToolbarCommandControl(ctrl, Explorer),
-                            myDropDownItemIndexl2ID[key],
+                            myDropDownItemIndex2ID[key],
                             box.ListIndex);
                     }
                 }

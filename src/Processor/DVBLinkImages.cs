@@ -31,9 +31,9 @@ namespace AddinImpl.Processor
     {
         public StreamAttachment Thumb {get; set; }
         public StreamAttachment Stream {get; set; }
-        public MediaItemStreams(StreamAttachment thummb, StreamAttachment stream)
+        public MediaItemStreams(StreamAttachment thumb, StreamAttachment stream)
         {
-            Thumb = thummb;
+            Thumb = thumb;
             Stream = stream;
         }
     }

@@ -528,14 +528,14 @@ namespace AddinImpl.Processor
 
         private void ProcessData(ProcessListingData data)
         {
-            int nrFilesProcessed = 0;
+            int nrExtraItems = 0;
 
             if (data.HighPriority)
-                nrFilesProcessed = 50;
+                nrExtraItems = 50;
 
             // The bound is inclusive, so one tick handles NrOfItemsPerEvent + 1 items, for example
             // 2 with the default of 1, or 52 when the data is high priority.
-            for (int ii = 0; ii <= NrOfItemsPerEvent + nrFilesProcessed; ii++)
+            for (int ii = 0; ii <= NrOfItemsPerEvent + nrExtraItems; ii++)
             {
                 UDFList userPropList;
                 object obj = data.GetNextWork(out userPropList);
@@ -567,8 +567,8 @@ namespace AddinImpl.Processor
                         // The first program that carries a schedule raises the count to 1, which
                         // lets one more item through in this tick; later programs leave the count
                         // alone because it is no longer 0.
-                        if (nrFilesProcessed == 0 && prg.ProgramSchedule != null)
-                            nrFilesProcessed++;
+                        if (nrExtraItems == 0 && prg.ProgramSchedule != null)
+                            nrExtraItems++;
                     }
                     else
                     {

@@ -195,11 +195,11 @@ namespace AddinImpl.Provider
         }
         private string GetPlayerCommand(string ext = ".mpeg")
         {
-            string ofn = Microsoft.Win32.Registry.GetValue(string.Format("HKEY_CLASSES_ROOT\\{0}", ext), string.Empty, string.Empty) as string;
+            string fileType = Microsoft.Win32.Registry.GetValue(string.Format("HKEY_CLASSES_ROOT\\{0}", ext), string.Empty, string.Empty) as string;
 
             // get the whole command, including playerpath + params, e.g [ "C:\Program Files (x86)\Windows Media Player\wmplayer.exe" "%1" ]
-            if (!string.IsNullOrEmpty(ofn))
-                return Microsoft.Win32.Registry.GetValue(string.Format("HKEY_CLASSES_ROOT\\{0}\\shell\\open\\command", ofn), string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(fileType))
+                return Microsoft.Win32.Registry.GetValue(string.Format("HKEY_CLASSES_ROOT\\{0}\\shell\\open\\command", fileType), string.Empty, string.Empty) as string;
             return null;
         }
     }

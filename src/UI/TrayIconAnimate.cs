@@ -201,11 +201,11 @@ namespace AddinImpl.UI
         /// Duplicates are allowed; each Add needs its own Remove before HasProcessingSrc turns
         /// false.
         /// </summary>
-        public void AddProcessingSrc(Guid obj)
+        public void AddProcessingSrc(Guid srcID)
         {
             lock (myProcessingSrc)
             {
-                myProcessingSrc.Add(obj);
+                myProcessingSrc.Add(srcID);
             }
         }
 
@@ -217,22 +217,22 @@ namespace AddinImpl.UI
             }
         }
 
-        public void RemoveProcessingSrc(Guid obj)
+        public void RemoveProcessingSrc(Guid srcID)
         {
-            _RemoveProcessingSrc(obj);
+            _RemoveProcessingSrc(srcID);
         }
 
         /// <summary>
         /// Removes only the last matching entry, so one call undoes exactly one Add of the same
         /// Guid.
         /// </summary>
-        private void _RemoveProcessingSrc(Guid obj)
+        private void _RemoveProcessingSrc(Guid srcID)
         {
             lock (myProcessingSrc)
             {
                 for (Int32 c = myProcessingSrc.Count - 1; c >= 0; c--)
                 {
-                    if (obj == myProcessingSrc[c])
+                    if (srcID == myProcessingSrc[c])
                     {
                         myProcessingSrc.RemoveAt(c);
                         return;

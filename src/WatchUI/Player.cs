@@ -24,13 +24,13 @@ namespace AddinImpl.WatchUI
             get {return "Session_" + ourNextSession.ToString(); }
         }
 
-        public Player(Process proc, string tmp)
+        public Player(Process proc, string tempFile)
         {
             // The static counter is raised with no lock, so players created on two threads at once
             // may share a session name.
             ourNextSession++;
             PlayerProcess = proc;
-            myTempFile = tmp;
+            myTempFile = tempFile;
         }
         ~Player()
         {
