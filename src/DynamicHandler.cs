@@ -15,8 +15,6 @@ using AddinImpl.Utils;
 using AddinImpl.Provider;
 using Properties = DVBLink_for_Outlook.Properties;
 
-#pragma warning disable 0219
-
 namespace AddinImpl
 {
     /// <summary>
@@ -138,9 +136,7 @@ namespace AddinImpl
         {
             // The dialog owner is always built from null, so it is not tied to a particular
             // explorer or inspector window.
-            IWin32Window result = new OfficeWin32Window(null);
-
-            return result;
+            return new OfficeWin32Window(null);
         }
 
         private void InvalidateControl(string id)
@@ -847,8 +843,6 @@ namespace AddinImpl
             if (DVBLinkBaseProvider.CanConnect() &&
                 Properties.Settings.Default.ReloadEpgMinutes > 0)
             {
-                DateTime lastSync = Properties.Settings.Default.LastSync;
-
                 DateTime earliestStart = Properties.Settings.Default.LastSync.AddMinutes(Properties.Settings.Default.ReloadEpgMinutes);
                 if (DateTime.UtcNow > earliestStart)
                 {
@@ -989,7 +983,7 @@ namespace AddinImpl
                 // bRestart false: an existing provider is kept, so switching folders only starts
                 // one when none exists.
                 StartProvider(false);
-                InvalidateControl((string)null);
+                InvalidateControl(null);
             }
             catch (Exception e)
             {

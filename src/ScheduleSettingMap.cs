@@ -26,7 +26,7 @@ namespace AddinImpl
       ScheduleSetting selEntrySetting = null;
       try
       {
-        selEntrySetting = this[entryID] as ScheduleSetting;
+        selEntrySetting = this[entryID];
       }
       catch (KeyNotFoundException)
       {

@@ -78,7 +78,7 @@ namespace AddinImpl.Background
                 // With no main context the delegate is never run.
                 if (myMainContext != null) // force thread switch as to outlook main thread
                 {
-                    myMainContext.Post(new SendOrPostCallback(d), method.Target);
+                    myMainContext.Post(d, method.Target);
                 }
                 return retVal;
             }

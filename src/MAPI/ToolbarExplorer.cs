@@ -133,8 +133,7 @@ namespace AddinImpl.MAPI
         {
             foreach (CommandBar bar in myToolbars)
             {
-                bool AddIsRelevant = ThisAddIn.Handler.IsRibbonVisible(new ToolbarCommandControl(bar, Explorer));
-                bar.Visible = AddIsRelevant;
+                bar.Visible = ThisAddIn.Handler.IsRibbonVisible(new ToolbarCommandControl(bar, Explorer));
             }
         }
 

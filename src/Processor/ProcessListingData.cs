@@ -210,7 +210,7 @@ namespace AddinImpl.Processor
         return null;
       }
 
-      ProcessListingData result = this[0] as ProcessListingData;
+      ProcessListingData result = this[0];
 
       if ((result.EpgChannel != null) && (result.EpgFolder == null))
       {

@@ -121,7 +121,7 @@ namespace AddinImpl.Utils
 
         public static Image PictureDispToImage(IPictureDisp picture)
         {
-            return (Image)GetPictureFromIPicture(picture);
+            return GetPictureFromIPicture(picture);
         }
 
 

@@ -55,7 +55,7 @@ namespace AddinImpl.XMLDef
     {
       // Descendants, not Elements, so tabs nested at any depth under the root are found; the
       // sequence is lazy and rebuilt on each enumeration.
-      get { return Element.Descendants(DefinitionNames.tab).OfType<XElement>().Select(t => new ToolBarDefinition(t)); }
+      get { return Element.Descendants(DefinitionNames.tab).Select(t => new ToolBarDefinition(t)); }
     }
     #endregion
   }
@@ -142,7 +142,7 @@ namespace AddinImpl.XMLDef
     #region properties
     public IEnumerable<ItemElementDefinition> Items 
     { 
-      get { return Element.Elements().Select(c => new ItemElementDefinition((XElement)c)); } 
+      get { return Element.Elements().Select(c => new ItemElementDefinition(c)); } 
     }
     
     #endregion
@@ -223,7 +223,7 @@ namespace AddinImpl.XMLDef
     public IEnumerable<ButtonDefinition> Items
     {
       // Every child element is wrapped as a button, whatever its actual element name.
-      get { return Element.Elements().Select(c => new ButtonDefinition((XElement)c)); }
+      get { return Element.Elements().Select(c => new ButtonDefinition(c)); }
     } 
     #endregion
   }
@@ -248,7 +248,7 @@ namespace AddinImpl.XMLDef
     #region properties
     public IEnumerable<ItemElementDefinition> Items
     {
-      get { return Element.Elements().Select(c => new ItemElementDefinition((XElement)c)); }
+      get { return Element.Elements().Select(c => new ItemElementDefinition(c)); }
     } 
     #endregion
   }
@@ -263,7 +263,7 @@ namespace AddinImpl.XMLDef
     #region properties
     public IEnumerable<ItemElementDefinition> Items
     {
-      get { return Element.Elements().Select(c => new ItemElementDefinition((XElement)c)); }
+      get { return Element.Elements().Select(c => new ItemElementDefinition(c)); }
     } 
     #endregion
   }
