@@ -50,26 +50,26 @@ namespace AddinImpl.MAPI
         {
             // Property tags are MAPI schema names; the last four hex digits give the type, 001F a
             // Unicode string, 0003 an integer, 000B a boolean and 0102 binary.
-            get { return this.PropToString("http://schemas.microsoft.com/mapi/proptag/0x3712001F"); }
-            set { this.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001F", value); }
+            get { return this.PropToString(MAPIConstants.PR_ATTACH_CONTENT_ID); }
+            set { this.SetProperty(MAPIConstants.PR_ATTACH_CONTENT_ID, value); }
         }
 
         public String MimeTag
         {
-            get { return this.PropToString("http://schemas.microsoft.com/mapi/proptag/0x370E001F"); }
-            set { this.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x370E001F", value); }
+            get { return this.PropToString(MAPIConstants.PR_ATTACH_MIME_TAG); }
+            set { this.SetProperty(MAPIConstants.PR_ATTACH_MIME_TAG, value); }
         }
 
         public Int32 AttachmentFlags
         {
-            get { return this.PropToInt("http://schemas.microsoft.com/mapi/proptag/0x7FFD0003"); }
-            set { this.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x7FFD0003", value); }
+            get { return this.PropToInt(MAPIConstants.PR_ATTACHMENT_FLAGS); }
+            set { this.SetProperty(MAPIConstants.PR_ATTACHMENT_FLAGS, value); }
         }
 
         public Boolean Hidden
         {
-            get { return this.PropToBool("http://schemas.microsoft.com/mapi/proptag/0x7FFE000B"); }
-            set { this.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x7FFE000B", value); }
+            get { return this.PropToBool(MAPIConstants.PR_ATTACHMENT_HIDDEN); }
+            set { this.SetProperty(MAPIConstants.PR_ATTACHMENT_HIDDEN, value); }
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace AddinImpl.MAPI
         /// </summary>
         public void SetHTMLAttachmentProperties(String contentId, String mimeTag)
         {
-            String[] properties = { "http://schemas.microsoft.com/mapi/proptag/0x3712001F", "http://schemas.microsoft.com/mapi/proptag/0x370E001F" };
+            String[] properties = { MAPIConstants.PR_ATTACH_CONTENT_ID, MAPIConstants.PR_ATTACH_MIME_TAG };
             Object[] values = { contentId, mimeTag };
 
             SetProperties(properties, values);
@@ -141,7 +141,7 @@ namespace AddinImpl.MAPI
 
         public override String StoreID
         {
-            get { return PropBinaryToString("http://schemas.microsoft.com/mapi/proptag/0x0FFB0102"); }
+            get { return PropBinaryToString(MAPIConstants.PR_STORE_ENTRY_ID); }
         }
         #endregion
     }

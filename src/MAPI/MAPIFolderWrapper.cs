@@ -133,9 +133,9 @@ namespace AddinImpl.MAPI
                 // The exists tag in a value asks for any item where the field is set, not for
                 // equality with the tag text.
                 if (uDefList[i].Text != ProcessListingData.ourExistsTag)
-                    filter += quote + "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/" + uDefList[i].PropertyName + quote + " ='" + EscapeFilterValue(uDefList[i].Text) + "'";
+                    filter += quote + MAPIConstants.TheOutlookUserDefineFieldSchema + uDefList[i].PropertyName + quote + " ='" + EscapeFilterValue(uDefList[i].Text) + "'";
                 else
-                    filter += "NOT(" + quote + "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/" + uDefList[i].PropertyName + quote + " IS NULL)";
+                    filter += "NOT(" + quote + MAPIConstants.TheOutlookUserDefineFieldSchema + uDefList[i].PropertyName + quote + " IS NULL)";
             }
 
             if (!String.IsNullOrEmpty(filter))
