@@ -322,7 +322,7 @@ namespace AddinImpl.Provider
         #region Folders processing
 
         /// <summary>
-        /// Not shared for hens - do MAPI use only.
+        /// Not thread safe: for use on the Outlook (MAPI) thread only.
         /// </summary>
         /// <param name="chan">Channel.</param>
         public MAPI.MAPIFolderWrapper GetCreateFolderFor(Mobile.Channel chan)
@@ -330,7 +330,7 @@ namespace AddinImpl.Provider
             return GetCreateFolderFor(chan.EpgChannelID, chan.Name);
         }
         /// <summary>
-        /// Not shared for hens - do MAPI use only.
+        /// Not thread safe: for use on the Outlook (MAPI) thread only.
         /// </summary>
         /// <param name="id">Id of the channel.</param>
         /// <param name="name">Name of the channel.</param>
@@ -345,7 +345,7 @@ namespace AddinImpl.Provider
             return myRootFolder.GetCreateSubFolder(Processor.ProcessListingData.ourFolderChannelTag + id, name);
         }
         /// <summary>
-        /// Not shared for hens - do MAPI use only.
+        /// Not thread safe: for use on the Outlook (MAPI) thread only.
         /// </summary>
         /// <param name="id">Id of the channel or their name.</param>
         public MAPI.MAPIFolderWrapper GetFolderFor(string id)

@@ -49,7 +49,7 @@ namespace AddinImpl.XMLDef
 
     #region properties
     /// <summary>
-    /// Enumrates
+    /// Enumerates the tabs of the ribbon XML, each as one toolbar.
     /// </summary>
     public IEnumerable<ToolBarDefinition> Toolbars
     {
