@@ -104,25 +104,25 @@ namespace AddinImpl.MAPI
                 // The content id is "001", then "@", then the thumb name, for example "001@thumb";
                 // it marks the playlist attachment so a second call finds it and does not attach
                 // it again.
-                string imageCid = "001" + TheCidTag + thumbCid;
-                string tempImageFile = null;
+                string playlistCid = "001" + TheCidTag + thumbCid;
+                string tempPlaylistFile = null;
                 try
                 {
-                    AttachmentWrapper imageAtt;
+                    AttachmentWrapper playlistAtt;
                     // The using block releases the wrapper found; one created inside it is released
                     // there.
-                    using (imageAtt = GetAttachment(imageCid, null))
+                    using (playlistAtt = GetAttachment(playlistCid, null))
                     {
-                        if (imageAtt == null)
+                        if (playlistAtt == null)
                         {
                             // The playlist is written to a temporary file because Outlook attaches
                             // by value from a file path.
-                            tempImageFile = FileTools.CreateM3u(MediaStreams.Stream.Stream, MediaStreams.Stream.Name);
+                            tempPlaylistFile = FileTools.CreateM3u(MediaStreams.Stream.Stream, MediaStreams.Stream.Name);
 
-                            var att = CalenderItem.Attachments.Add(tempImageFile, OlAttachmentType.olByValue, Type.Missing, MediaStreams.Stream.Name);
-                            imageAtt = new AttachmentWrapper(att);
-                            imageAtt.ContentId = imageCid;
-                            imageAtt.Dispose();
+                            var att = CalenderItem.Attachments.Add(tempPlaylistFile, OlAttachmentType.olByValue, Type.Missing, MediaStreams.Stream.Name);
+                            playlistAtt = new AttachmentWrapper(att);
+                            playlistAtt.ContentId = playlistCid;
+                            playlistAtt.Dispose();
                         }
                     }
                 }
@@ -130,9 +130,9 @@ namespace AddinImpl.MAPI
                 {
                     // Outlook has copied the file into the item by now, so the temporary file is
                     // removed even when attaching throws.
-                    if (!string.IsNullOrEmpty(tempImageFile))
+                    if (!string.IsNullOrEmpty(tempPlaylistFile))
                     {
-                        System.IO.File.Delete(tempImageFile);
+                        System.IO.File.Delete(tempPlaylistFile);
                     }
                 }
             }
@@ -148,10 +148,10 @@ namespace AddinImpl.MAPI
         /// <summary>
         /// Gets the attachment matching the content id or file name.
         /// </summary>
-        /// <param name="imageCid">The image cid.</param>
+        /// <param name="contentId">The content id.</param>
         /// <param name="filename">Name of the file.</param>
         /// <returns>An attachment if it can be found and created, <c>Null</c> otherwise.</returns>
-        private AttachmentWrapper GetAttachment(string imageCid, string filename)
+        private AttachmentWrapper GetAttachment(string contentId, string filename)
         {
             // Outlook attachment collections are 1-based, so the loop runs from Count down to 1.
             for (int i = CalenderItem.Attachments.Count; i > 0; i--)
@@ -159,10 +159,10 @@ namespace AddinImpl.MAPI
                 using (AttachmentWrapper att = new AttachmentWrapper(CalenderItem.Attachments[i]))
                 {
                     // A non-null content id takes precedence; the file name is only compared when
-                    // imageCid is null.
-                    if (imageCid != null)
+                    // contentId is null.
+                    if (contentId != null)
                     {
-                        if (att.ContentId == imageCid)
+                        if (att.ContentId == contentId)
                         {
                             // Detach takes the COM object out of the loop wrapper so its disposal
                             // does not release the attachment being returned.

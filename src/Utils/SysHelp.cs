@@ -20,10 +20,10 @@ namespace AddinImpl.Utils
             // English name.
             List<RegionInfo> result = new List<RegionInfo>();
 
-            foreach (CultureInfo org in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
+            foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
             {
                 // By name: many specific cultures share the custom placeholder LCID.
-                RegionInfo country = new RegionInfo(org.Name);
+                RegionInfo country = new RegionInfo(culture.Name);
                 if (result.Where(p => p.Name == country.Name).Count() == 0)
                 {
                     result.Add(country);
@@ -38,9 +38,9 @@ namespace AddinImpl.Utils
         {
             List<CultureInfo> result = new List<CultureInfo>();
 
-            foreach (CultureInfo org in CultureInfo.GetCultures(CultureTypes.NeutralCultures))
+            foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.NeutralCultures))
             {
-                result.Add(org);
+                result.Add(culture);
             }
             return result.OrderBy(p => p.EnglishName).ToList();
         }
